@@ -21,13 +21,3 @@ namespace UnityEngine
         public int m_Collider;
     }
 }
-
-namespace UnityEngine.Scripting
-{
-    class Empty { }
-}
-
-namespace Unity.Collections.LowLevel.Unsafe
-{
-    class Empty { }
-}

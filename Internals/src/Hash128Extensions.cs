@@ -1,7 +1,6 @@
 /*
  * Reads the two 64-bit halves of a Hash128.
  */
-using Internals;
 using UnityEngine;
 
 namespace Internals

@@ -2,10 +2,7 @@
  * Wraps the engine's lookups of objects by instance id, and builds RaycastHit values from given
  * data without running any physics query.
  */
-using System;
-using Internals;
 using UnityEngine;
-using UnityEngine.Scripting;
 using Object = UnityEngine.Object;
 
 namespace Internals;

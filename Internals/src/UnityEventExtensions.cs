@@ -9,7 +9,6 @@ using System.Collections;
 using System.Linq.Expressions;
 using System.Reflection;
 using UnityEngine.Events;
-using UnityEngine.Scripting;
 
 namespace Internals;
 

@@ -8,7 +8,6 @@
  * prefab.
  */
 using System;
-using Unity.Collections.LowLevel.Unsafe;
 using UnityEngine;
 
 namespace UnityEngine.Networking
