@@ -33,9 +33,8 @@ public static class UnityEventExtensions
 
     public static MethodInfo FindMethod(this UnityEventBase eventBase, int persistentCallIndex)
     {
-        PersistentCallGroup persistentCallsInternal = GetPersistentCallsInternal(eventBase);
         // Hands the listener at that index to the event's own FindMethod overload.
-        return eventBase.FindMethod(persistentCallsInternal.GetListener(persistentCallIndex));
+        return eventBase.FindMethod(GetPersistentCallsInternal(eventBase).GetListener(persistentCallIndex));
     }
 
     public static object GetArgument(this UnityEventBase eventBase, int persistentCallIndex)
@@ -58,7 +57,7 @@ public static class UnityEventExtensions
     {
         ParameterExpression parameterExpression = Expression.Parameter(typeof(TType), "value");
         // Builds the lambda value => value.field and compiles it into a delegate.
-        return Expression.Lambda<Func<TType, TField>>(Expression.Field(parameterExpression, field), new ParameterExpression[1] { parameterExpression }).Compile();
+        return Expression.Lambda<Func<TType, TField>>(Expression.Field(parameterExpression, field), parameterExpression).Compile();
     }
 
     static UnityEventExtensions()
